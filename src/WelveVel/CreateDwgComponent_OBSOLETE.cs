@@ -115,16 +115,17 @@ namespace WelveVel
             { typeof(GH_Rectangle), goo => ((GH_Rectangle)goo).Value.ToNurbsCurve() }
         };
 
-            // Count % Count is always 0, so shorter lists are padded with their first entry. For
-            // example, layers ["A","B"] with four geometries becomes ["A","B","A","A"].
+            // Shorter lists repeat their given entries in order. For example, layers ["A","B"] with
+            // four geometries becomes ["A","B","A","B"].
+            int givenLayers = layerNames.Count, givenColors = colorIndexes.Count;
             while (layerNames.Count < geoms.Count)
             {
-                layerNames.Add(layerNames[layerNames.Count % layerNames.Count]);
+                layerNames.Add(layerNames[layerNames.Count % givenLayers]);
             }
 
             while (colorIndexes.Count < geoms.Count)
             {
-                colorIndexes.Add(colorIndexes[colorIndexes.Count % colorIndexes.Count]);
+                colorIndexes.Add(colorIndexes[colorIndexes.Count % givenColors]);
             }
 
             // Maps each layer name to its index so that a name repeated across geometries creates
