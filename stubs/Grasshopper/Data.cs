@@ -45,10 +45,10 @@ namespace Grasshopper.Kernel.Data
         public List<T> get_DataList(GH_Path path) => branches.TryGetValue(path, out var b) ? b : null;
         public IList get_Branch(GH_Path path) => get_DataList(path);
 
-        public void Append(T data, GH_Path path) => Insert(data, path, int.MaxValue);
+        internal void Append(T data, GH_Path path) => Insert(data, path, int.MaxValue);
 
         /// <summary>Puts the item at that index of the branch, or at its end.</summary>
-        public void Insert(T data, GH_Path path, int index)
+        internal void Insert(T data, GH_Path path, int index)
         {
             if (!branches.TryGetValue(path, out var branch)) branches[path] = branch = new List<T>();
             branch.Insert(Math.Min(Math.Max(index, 0), branch.Count), data);

@@ -29,9 +29,7 @@ namespace Grasshopper.Kernel
 
     public interface IGH_Param
     {
-        string Name { get; set; }
         string NickName { get; set; }
-        string Description { get; set; }
         GH_ParamAccess Access { get; set; }
         bool Optional { get; set; }
         IGH_Structure VolatileData { get; }
@@ -53,9 +51,7 @@ namespace Grasshopper.Kernel
         private readonly Func<object, T> cast;
         internal GH_Param(Func<object, T> cast) { this.cast = cast; }
 
-        public string Name { get; set; }
         public string NickName { get; set; }
-        public string Description { get; set; }
         public GH_ParamAccess Access { get; set; }
         public bool Optional { get; set; }
         internal GH_Structure<T> Data { get; private set; } = new GH_Structure<T>();
@@ -104,8 +100,6 @@ namespace Grasshopper.Kernel
 
         internal static IGH_Goo Generic(string text) =>
             int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? (IGH_Goo)new GH_Integer(i) : new GH_String(text);
-
-        internal static IGH_Goo NotText(string text, string kind) => throw new FormatException($"Data conversion failed from Text to {kind}");
     }
 
     public abstract class GH_Component
@@ -116,7 +110,6 @@ namespace Grasshopper.Kernel
         {
             Name = name;
             NickName = nickname;
-            Description = description;
             Category = category;
             SubCategory = subCategory;
             RegisterInputParams(new GH_InputParamManager(Params.Input));
@@ -125,7 +118,6 @@ namespace Grasshopper.Kernel
 
         public string Name { get; }
         public string NickName { get; }
-        public string Description { get; }
         public string Category { get; }
         public string SubCategory { get; }
         public GH_ComponentParamServer Params { get; } = new GH_ComponentParamServer();
@@ -204,16 +196,14 @@ namespace Grasshopper.Kernel
                 Add(name, nickname, description, access, d => Cast.ByKind<IGH_GeometricGoo>(d, Cast.Geometry));
 
             public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-                Add(name, nickname, description, access, d => Cast.ByKind<GH_Curve>(d, s => Cast.NotText(s, "Curve")));
+                Add(name, nickname, description, access, d => Cast.ByKind<GH_Curve>(d, Cast.Geometry));
 
             public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) =>
                 Add(name, nickname, description, access, d => Cast.ByKind<IGH_Goo>(d, Cast.Generic));
 
             public int AddParameter(IGH_Param parameter, string name, string nickname, string description, GH_ParamAccess access)
             {
-                parameter.Name = name;
                 parameter.NickName = nickname;
-                parameter.Description = description;
                 parameter.Access = access;
                 list.Add(parameter);
                 return list.Count - 1;

@@ -39,7 +39,7 @@ namespace Rhino
                     WriteDoubles(w, pattern);
                 }
                 w.Write(Layers.Count);
-                foreach (var layer in Layers)
+                foreach (var layer in Layers.Items)
                 {
                     w.Write(layer.Name ?? "");
                     w.Write(layer.Color.ToArgb());
@@ -225,7 +225,7 @@ namespace Rhino.DocObjects
             InstanceDefinitionIndex = definitionIndex;
             InstanceTransform = transform;
         }
-        public Guid Id { get; } = Guid.NewGuid();
+        internal Guid Id { get; } = Guid.NewGuid();
         public GeometryBase Geometry { get; }
         public ObjectAttributes Attributes { get; }
         internal int InstanceDefinitionIndex { get; }
@@ -293,10 +293,11 @@ namespace Rhino.DocObjects.Tables
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class LayerTable : IEnumerable<Layer>
+    public class LayerTable
     {
         private readonly List<Layer> layers = new List<Layer>();
-        public int Count => layers.Count;
+        internal int Count => layers.Count;
+        internal IEnumerable<Layer> Items => layers;
         public Layer this[int index] => layers[index];
 
         public int Add(Layer layer)
@@ -304,15 +305,12 @@ namespace Rhino.DocObjects.Tables
             layers.Add(layer);
             return layers.Count - 1;
         }
-
-        public IEnumerator<Layer> GetEnumerator() => layers.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class LinetypeTable
     {
         internal List<(string name, double[] pattern)> Items { get; } = new List<(string, double[])>();
-        public int Count => Items.Count;
+        internal int Count => Items.Count;
 
         public int Find(string name, bool ignoreDeletedLinetypes) =>
             Items.FindIndex(l => string.Equals(l.name, name, StringComparison.OrdinalIgnoreCase));
@@ -328,7 +326,7 @@ namespace Rhino.DocObjects.Tables
     public class InstanceDefinitionTable
     {
         internal List<InstanceDefinition> Items { get; } = new List<InstanceDefinition>();
-        public int Count => Items.Count;
+        internal int Count => Items.Count;
 
         /// <summary>-1 for a name in use or no geometry.</summary>
         public int Add(string name, string description, Point3d basePoint, IEnumerable<GeometryBase> geometry)

@@ -10,9 +10,9 @@ namespace Rhino.Geometry
     public struct Point3d
     {
         public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
-        public double X { get; set; }
-        public double Y { get; set; }
-        public double Z { get; set; }
+        public double X { get; }
+        public double Y { get; }
+        public double Z { get; }
         public static Point3d Origin => new Point3d(0, 0, 0);
         public static bool operator ==(Point3d a, Point3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Point3d a, Point3d b) => !(a == b);
@@ -33,8 +33,8 @@ namespace Rhino.Geometry
     public struct Line
     {
         public Line(Point3d from, Point3d to) { From = from; To = to; }
-        public Point3d From { get; set; }
-        public Point3d To { get; set; }
+        public Point3d From { get; }
+        public Point3d To { get; }
         public NurbsCurve ToNurbsCurve() => new NurbsCurve(new[] { From, To });
         public override string ToString() => $"Line ({From} -> {To})";
     }
@@ -42,9 +42,9 @@ namespace Rhino.Geometry
     /// <summary>A translation; the plug-in places block instances with nothing else.</summary>
     public struct Transform
     {
-        public Vector3d Offset { get; private set; }
+        internal Vector3d Offset { get; private set; }
         public static Transform Translation(Vector3d motion) => new Transform { Offset = motion };
-        public Point3d Apply(Point3d p) => new Point3d(p.X + Offset.X, p.Y + Offset.Y, p.Z + Offset.Z);
+        internal Point3d Apply(Point3d p) => new Point3d(p.X + Offset.X, p.Y + Offset.Y, p.Z + Offset.Z);
     }
 
     public struct BoundingBox
@@ -58,8 +58,8 @@ namespace Rhino.Geometry
                 Max = new Point3d(Math.Max(Max.X, p.X), Math.Max(Max.Y, p.Y), Math.Max(Max.Z, p.Z));
             }
         }
-        public Point3d Min { get; private set; }
-        public Point3d Max { get; private set; }
+        internal Point3d Min { get; private set; }
+        internal Point3d Max { get; private set; }
         public static BoundingBox Empty => new BoundingBox
         {
             Min = new Point3d(double.MaxValue, double.MaxValue, double.MaxValue),
@@ -76,7 +76,7 @@ namespace Rhino.Geometry
     {
         protected GeometryBase(IEnumerable<Point3d> points) { Points = points.ToList(); }
         internal List<Point3d> Points { get; }
-        public BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Points);
+        internal BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Points);
         public override string ToString() => $"{GetType().Name} ({string.Join(" ", Points)})";
 
         /// <summary>Remakes a geometry from the type name and points that the document file stores.</summary>
@@ -97,7 +97,7 @@ namespace Rhino.Geometry
     public class Point : GeometryBase
     {
         public Point(Point3d location) : base(new[] { location }) { }
-        public Point3d Location => Points[0];
+        internal Point3d Location => Points[0];
     }
 
     public abstract class Curve : GeometryBase
@@ -108,7 +108,7 @@ namespace Rhino.Geometry
 
     public class NurbsCurve : Curve
     {
-        public NurbsCurve(IEnumerable<Point3d> controlPoints) : base(controlPoints) { }
+        internal NurbsCurve(IEnumerable<Point3d> controlPoints) : base(controlPoints) { }
     }
 
     public class Polyline : List<Point3d>
@@ -129,7 +129,7 @@ namespace Rhino.Geometry
 
     public class Mesh : GeometryBase
     {
-        public Mesh(IEnumerable<Point3d> vertices) : base(vertices) { }
+        internal Mesh(IEnumerable<Point3d> vertices) : base(vertices) { }
     }
 
     /// <summary>The geometry of a block instance: the definition's points where the instance puts them.</summary>
@@ -153,8 +153,8 @@ namespace Rhino.Geometry
     public struct Circle
     {
         public Circle(Point3d center, double radius) { Center = center; Radius = radius; }
-        public Point3d Center { get; }
-        public double Radius { get; }
+        private Point3d Center { get; }
+        private double Radius { get; }
         internal Point3d At(double angle) => new Point3d(Center.X + Radius * Math.Cos(angle), Center.Y + Radius * Math.Sin(angle), Center.Z);
         /// <summary>The quadrant points, closed.</summary>
         public NurbsCurve ToNurbsCurve() { var c = this; return new NurbsCurve(Enumerable.Range(0, 5).Select(i => c.At(i * Math.PI / 2))); }
@@ -163,8 +163,8 @@ namespace Rhino.Geometry
     public struct Arc
     {
         public Arc(Circle circle, double angleRadians) { Circle = circle; Angle = angleRadians; }
-        public Circle Circle { get; }
-        public double Angle { get; }
+        private Circle Circle { get; }
+        private double Angle { get; }
         /// <summary>Start, middle and end points.</summary>
         public NurbsCurve ToNurbsCurve() { var a = this; return new NurbsCurve(new[] { 0, 0.5, 1 }.Select(t => a.Circle.At(t * a.Angle))); }
     }

@@ -21,7 +21,7 @@ namespace Grasshopper.Kernel.Types
     public abstract class GH_Goo<T> : IGH_Goo
     {
         protected GH_Goo(T value) { Value = value; }
-        public T Value { get; set; }
+        public T Value { get; }
         public virtual string TypeName => GetType().Name.Replace("GH_", "");
 
         public bool CastTo<Q>(out Q target)
@@ -66,22 +66,22 @@ namespace Grasshopper.Kernel.Types
         public BoundingBox Boundingbox => shape(Value).GetBoundingBox(true);
     }
 
-    public class GH_Curve : GH_GeometricGoo<Curve> { public GH_Curve(Curve value) : base(value, v => v) { } }
-    public class GH_Brep : GH_GeometricGoo<Brep> { public GH_Brep(Brep value) : base(value, v => v) { } }
-    public class GH_Surface : GH_GeometricGoo<Brep> { public GH_Surface(Brep value) : base(value, v => v) { } }
-    public class GH_Mesh : GH_GeometricGoo<Mesh> { public GH_Mesh(Mesh value) : base(value, v => v) { } }
-    public class GH_Point : GH_GeometricGoo<Point3d> { public GH_Point(Point3d value) : base(value, v => new Point(v)) { } }
-    public class GH_Box : GH_GeometricGoo<Box> { public GH_Box(Box value) : base(value, v => v.ToBrep()) { } }
-    public class GH_Circle : GH_GeometricGoo<Circle> { public GH_Circle(Circle value) : base(value, v => v.ToNurbsCurve()) { } }
-    public class GH_Arc : GH_GeometricGoo<Arc> { public GH_Arc(Arc value) : base(value, v => v.ToNurbsCurve()) { } }
-    public class GH_Rectangle : GH_GeometricGoo<Rectangle3d> { public GH_Rectangle(Rectangle3d value) : base(value, v => v.ToNurbsCurve()) { } }
-    public class GH_Line : GH_GeometricGoo<Line> { public GH_Line(Line value) : base(value, v => v.ToNurbsCurve()) { } }
+    public class GH_Curve : GH_GeometricGoo<Curve> { internal GH_Curve(Curve value) : base(value, v => v) { } }
+    public class GH_Brep : GH_GeometricGoo<Brep> { internal GH_Brep(Brep value) : base(value, v => v) { } }
+    public class GH_Surface : GH_GeometricGoo<Brep> { internal GH_Surface(Brep value) : base(value, v => v) { } }
+    public class GH_Mesh : GH_GeometricGoo<Mesh> { internal GH_Mesh(Mesh value) : base(value, v => v) { } }
+    public class GH_Point : GH_GeometricGoo<Point3d> { internal GH_Point(Point3d value) : base(value, v => new Point(v)) { } }
+    public class GH_Box : GH_GeometricGoo<Box> { internal GH_Box(Box value) : base(value, v => v.ToBrep()) { } }
+    public class GH_Circle : GH_GeometricGoo<Circle> { internal GH_Circle(Circle value) : base(value, v => v.ToNurbsCurve()) { } }
+    public class GH_Arc : GH_GeometricGoo<Arc> { internal GH_Arc(Arc value) : base(value, v => v.ToNurbsCurve()) { } }
+    public class GH_Rectangle : GH_GeometricGoo<Rectangle3d> { internal GH_Rectangle(Rectangle3d value) : base(value, v => v.ToNurbsCurve()) { } }
+    public class GH_Line : GH_GeometricGoo<Line> { internal GH_Line(Line value) : base(value, v => v.ToNurbsCurve()) { } }
 
-    public class GH_Colour : GH_Goo<Color> { public GH_Colour(Color value) : base(value) { } }
-    public class GH_Integer : GH_Goo<int> { public GH_Integer(int value) : base(value) { } }
-    public class GH_String : GH_Goo<string> { public GH_String(string value) : base(value) { } }
-    public class GH_Number : GH_Goo<double> { public GH_Number(double value) : base(value) { } }
+    public class GH_Colour : GH_Goo<Color> { internal GH_Colour(Color value) : base(value) { } }
+    public class GH_Integer : GH_Goo<int> { internal GH_Integer(int value) : base(value) { } }
+    public class GH_String : GH_Goo<string> { internal GH_String(string value) : base(value) { } }
+    public class GH_Number : GH_Goo<double> { internal GH_Number(double value) : base(value) { } }
 
     /// <summary>Any other value, as Grasshopper carries it.</summary>
-    public class GH_ObjectWrapper : GH_Goo<object> { public GH_ObjectWrapper(object value) : base(value) { } }
+    internal class GH_ObjectWrapper : GH_Goo<object> { internal GH_ObjectWrapper(object value) : base(value) { } }
 }

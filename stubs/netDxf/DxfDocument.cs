@@ -12,8 +12,8 @@ namespace netDxf
     public struct Vector2
     {
         public Vector2(double x, double y) { X = x; Y = y; }
-        public double X { get; }
-        public double Y { get; }
+        internal double X { get; }
+        internal double Y { get; }
     }
 
     public class DxfDocument
@@ -56,8 +56,8 @@ namespace netDxf.Entities
     public class Line
     {
         public Line(Vector2 startPoint, Vector2 endPoint) { StartPoint = startPoint; EndPoint = endPoint; }
-        public Vector2 StartPoint { get; }
-        public Vector2 EndPoint { get; }
+        internal Vector2 StartPoint { get; }
+        internal Vector2 EndPoint { get; }
     }
 }
 
