@@ -62,9 +62,9 @@ namespace Grasshopper.Kernel
 
         void IHostParam.Clear() => Data = new GH_Structure<T>();
 
-        /// <summary>The data the solve sees: what was fed in, else the default value.</summary>
         IGH_Structure IHostParam.Effective() => Effective();
 
+        /// <summary>The data the solve sees: what was fed in, else the default value.</summary>
         private GH_Structure<T> Effective()
         {
             if (Data.DataCount > 0 || Default == null) return Data;
