@@ -85,11 +85,12 @@ namespace Grasshopper.Kernel
             return goo as T ?? throw new InvalidCastException($"Data conversion failed from {goo.TypeName} to {typeof(T).Name}");
         }
 
-        internal static double[] Numbers(string text) =>
+        private static double[] Numbers(string text) =>
             text.Split(',').Select(p => double.Parse(p.Trim(), CultureInfo.InvariantCulture)).ToArray();
 
-        internal static Point3d Point(double[] v, int at) => new Point3d(v[at], v[at + 1], v[at + 2]);
+        private static Point3d Point(double[] v, int at) => new Point3d(v[at], v[at + 1], v[at + 2]);
 
+        /// <summary>Text of 3 numbers is a point, of 6 a line.</summary>
         internal static IGH_Goo Geometry(string text)
         {
             var v = Numbers(text);
@@ -183,14 +184,10 @@ namespace Grasshopper.Kernel
                 Add(name, nickname, description, access, d => Cast.ByKind<GH_Number>(d, s => new GH_Number(double.Parse(s, CultureInfo.InvariantCulture))));
 
             public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-                Add(name, nickname, description, access, d => Cast.ByKind<GH_Point>(d, s => new GH_Point(Cast.Point(Cast.Numbers(s), 0))));
+                Add(name, nickname, description, access, d => Cast.ByKind<GH_Point>(d, Cast.Geometry));
 
             public int AddLineParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-                Add(name, nickname, description, access, d => Cast.ByKind<GH_Line>(d, s =>
-                {
-                    var v = Cast.Numbers(s);
-                    return new GH_Line(new Line(Cast.Point(v, 0), Cast.Point(v, 3)));
-                }));
+                Add(name, nickname, description, access, d => Cast.ByKind<GH_Line>(d, Cast.Geometry));
 
             public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) =>
                 Add(name, nickname, description, access, d => Cast.ByKind<IGH_GeometricGoo>(d, Cast.Geometry));

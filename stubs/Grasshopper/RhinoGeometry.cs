@@ -36,7 +36,6 @@ namespace Rhino.Geometry
         public Point3d From { get; }
         public Point3d To { get; }
         public NurbsCurve ToNurbsCurve() => new NurbsCurve(new[] { From, To });
-        public override string ToString() => $"Line ({From} -> {To})";
     }
 
     /// <summary>A translation; the plug-in places block instances with nothing else.</summary>
@@ -76,7 +75,7 @@ namespace Rhino.Geometry
     {
         protected GeometryBase(IEnumerable<Point3d> points) { Points = points.ToList(); }
         internal List<Point3d> Points { get; }
-        internal BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Points);
+        internal BoundingBox Bounds => new BoundingBox(Points);
         public override string ToString() => $"{GetType().Name} ({string.Join(" ", Points)})";
 
         /// <summary>Remakes a geometry from the type name and points that the document file stores.</summary>

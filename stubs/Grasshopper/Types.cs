@@ -22,7 +22,7 @@ namespace Grasshopper.Kernel.Types
     {
         protected GH_Goo(T value) { Value = value; }
         public T Value { get; }
-        public virtual string TypeName => GetType().Name.Replace("GH_", "");
+        public string TypeName => GetType().Name.Replace("GH_", "");
 
         public bool CastTo<Q>(out Q target)
         {
@@ -63,7 +63,7 @@ namespace Grasshopper.Kernel.Types
     {
         private readonly Func<T, GeometryBase> shape;
         protected GH_GeometricGoo(T value, Func<T, GeometryBase> shape) : base(value) { this.shape = shape; }
-        public BoundingBox Boundingbox => shape(Value).GetBoundingBox(true);
+        public BoundingBox Boundingbox => shape(Value).Bounds;
     }
 
     public class GH_Curve : GH_GeometricGoo<Curve> { internal GH_Curve(Curve value) : base(value, v => v) { } }
