@@ -69,9 +69,10 @@ public class ImportDwgComponent : GH_Component
             File.WriteAllBytes(tempPath, dwgBytes);
 
             // Create a headless RhinoDoc and import the DWG
-            var rhinoDoc = RhinoDoc.CreateHeadless(null);
+            using var rhinoDoc = RhinoDoc.CreateHeadless(null);
             // Import picks its reader from the ".dwg" extension given to the temporary file above.
             bool success = rhinoDoc.Import(tempPath);
+            try { File.Delete(tempPath); } catch { }
             if (!success)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Failed to import the DWG file.");

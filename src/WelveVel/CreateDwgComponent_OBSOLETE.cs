@@ -99,7 +99,7 @@ namespace WelveVel
             }
 
             // Create a headless RhinoDoc
-            var headlessDoc = RhinoDoc.CreateHeadless(null);
+            using var headlessDoc = RhinoDoc.CreateHeadless(null);
 
             // Add geometries with layers and colors
             var geometryHandlers = new Dictionary<Type, Func<IGH_GeometricGoo, GeometryBase>>
@@ -163,7 +163,7 @@ namespace WelveVel
                         };
 
                         layerIndex = headlessDoc.Layers.Add(newLayer);
-                        headlessDoc.Layers[layerIndex].RenderMaterialIndex = colorIndexes[i];
+                        headlessDoc.Layers[layerIndex].Color = CreateDwgWithBlocksComponent.GetAutoCADColor(colorIndexes[i]);
                         layerIndices[layerName] = layerIndex;
 
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Remark,

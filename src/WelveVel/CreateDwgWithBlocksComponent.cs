@@ -104,7 +104,7 @@ namespace WelveVel
         }
 
         // Get AutoCAD ACI color from index
-        private Color GetAutoCADColor(int aciIndex)
+        internal static Color GetAutoCADColor(int aciIndex)
         {
             // Standard AutoCAD ACI colors
             var aciColors = new Dictionary<int, Color>
@@ -349,21 +349,21 @@ namespace WelveVel
                 {237, Color.FromArgb(255,63,127)},
                 {238, Color.FromArgb(76,0,38)},
                 {239, Color.FromArgb(255,127,191)},
-                {240, Color.FromArgb(51,51,51)}, // Gray shades...
-                {241, Color.FromArgb(80,80,80)},
-                {242, Color.FromArgb(105,105,105)},
-                {243, Color.FromArgb(130,130,130)},
-                {244, Color.FromArgb(190,190,190)},
-                {245, Color.FromArgb(255,255,255)}, // White shades...
-                {246, Color.FromArgb(255,255,255)},
-                {247, Color.FromArgb(255,255,255)},
-                {248, Color.FromArgb(255,255,255)},
-                {249, Color.FromArgb(255,255,255)},
-                {250, Color.FromArgb(255,255,255)},
-                {251, Color.FromArgb(255,255,255)},
-                {252, Color.FromArgb(255,255,255)},
-                {253, Color.FromArgb(255,255,255)},
-                {254, Color.FromArgb(255,255,255)},
+                {240, Color.FromArgb(255,0,63)}, // Rose starts...
+                {241, Color.FromArgb(255,170,191)},
+                {242, Color.FromArgb(189,0,46)},
+                {243, Color.FromArgb(255,127,159)},
+                {244, Color.FromArgb(166,0,41)},
+                {245, Color.FromArgb(255,191,207)},
+                {246, Color.FromArgb(127,0,31)},
+                {247, Color.FromArgb(255,63,95)},
+                {248, Color.FromArgb(76,0,19)},
+                {249, Color.FromArgb(255,127,159)},
+                {250, Color.FromArgb(51,51,51)}, // Gray shades...
+                {251, Color.FromArgb(80,80,80)},
+                {252, Color.FromArgb(105,105,105)},
+                {253, Color.FromArgb(130,130,130)},
+                {254, Color.FromArgb(190,190,190)},
                 {255, Color.FromArgb(255,255,255)}
             };
 
@@ -455,8 +455,9 @@ namespace WelveVel
                     }
                 }
                 
-                // Try named color
-                return Color.FromName(colorText);
+                // Try named color; an unknown name falls back to white
+                var namedColor = Color.FromName(colorText);
+                return namedColor.IsKnownColor ? namedColor : Color.White;
             }
             catch
             {
@@ -518,7 +519,7 @@ namespace WelveVel
         /// yet. Positive entries are drawn segments and negative entries are gaps. This must run
         /// before layers are created, because CreateLayer looks these names up.
         /// </summary>
-        private void CreateLineTypes(RhinoDoc doc)
+        internal static void CreateLineTypes(RhinoDoc doc)
         {
             // Create standard AutoCAD line types if they don't exist
             var lineTypePatterns = new Dictionary<string, double[]>
@@ -663,9 +664,12 @@ namespace WelveVel
                 doc.Objects.Select(objId);
             }
 
-            // Create block from selected objects
+            // Create block from selected objects, each part keeping its target-layer attributes
             var selectedGeometries = doc.Objects.GetSelectedObjects(false, false)
                                               .Select(obj => obj.Geometry)
+                                              .ToList();
+            var selectedAttributes = doc.Objects.GetSelectedObjects(false, false)
+                                              .Select(obj => obj.Attributes)
                                               .ToList();
             
             // The base point is the world origin. Instances are later placed by translating from
@@ -675,7 +679,8 @@ namespace WelveVel
                 blockName,
                 $"Block definition: {blockName}",
                 Point3d.Origin,
-                selectedGeometries
+                selectedGeometries,
+                selectedAttributes
             );
 
             // Remove temporary objects
@@ -784,6 +789,11 @@ namespace WelveVel
 
                     // Create the layer
                     int docLayerIndex = CreateLayer(doc, layerName, layerColor, lineType, lineWeight);
+                    if (docLayerIndex < 0)
+                    {
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Layer '{layerName}' could not be created");
+                        continue;
+                    }
                     layerMapping[layerIndex] = docLayerIndex;
                     layerNames[layerIndex] = layerName;
                     totalLayersCreated++;

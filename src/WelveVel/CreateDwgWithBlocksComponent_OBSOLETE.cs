@@ -81,9 +81,9 @@ namespace WelveVel
                 {20, Color.White}
             };
 
-            // Indices outside 1 to 20 fall back to white, even though the caller accepts values up
+            // Indices outside 1 to 20 take the full ACI palette, since the caller accepts values up
             // to 255.
-            return aciColors.ContainsKey(aciIndex) ? aciColors[aciIndex] : Color.White;
+            return aciColors.ContainsKey(aciIndex) ? aciColors[aciIndex] : CreateDwgWithBlocksComponent.GetAutoCADColor(aciIndex);
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace WelveVel
                 IsVisible = true,
                 IsLocked = false,
                 Color = GetAutoCADColor(colorIndex),
-                LinetypeIndex = lineTypeCode // Simplification : utilise directement le code comme index
+                LinetypeIndex = doc.Linetypes.Find(GetLineTypeName(lineTypeCode), true) // -1, hors table, est Continuous
             };
 
             return doc.Layers.Add(layer);
@@ -209,11 +209,15 @@ namespace WelveVel
 
             try
             {
+                // Types de ligne (Dashed, Dotted) avant les layers qui les cherchent par nom
+                CreateDwgWithBlocksComponent.CreateLineTypes(doc);
+
                 // 1. Créer les layers à partir de l'organisation tree {layer;0}
                 int totalLayersCreated = 0;
                 int totalObjectsAdded = 0;
                 int totalBlockInstancesAdded = 0;
                 var blockDefinitions = new Dictionary<string, int>(); // blockName -> docBlockIndex
+                var uniqueBlockNames = new Dictionary<GH_Path, string>(); // block path -> uniqueBlockName
                 var layerIndices = new Dictionary<int, int>(); // geowithBlockslayerIndex -> docLayerIndex
                 var usedLayers = new HashSet<int>();
                 var blocksByLayer = new Dictionary<int, List<int>>(); // layer -> [block_indices]
@@ -278,6 +282,11 @@ namespace WelveVel
                     }
 
                     int docLayerIndex = CreateLayer(doc, layerName, layerColor, lineTypeCode);
+                    if (docLayerIndex < 0)
+                    {
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Layer '{layerName}' could not be created");
+                        continue;
+                    }
                     // This maps the tree's layer index to the document's layer index. Step 3 skips
                     // any path whose layer is not in this map.
                     layerIndices[layerIndex] = docLayerIndex;
@@ -330,6 +339,7 @@ namespace WelveVel
                                 if (docBlockIndex >= 0)
                                 {
                                     blockDefinitions[uniqueBlockName] = docBlockIndex;
+                                    uniqueBlockNames[blockPath] = uniqueBlockName;
                                     exportSummary.Add($"Block Definition '{uniqueBlockName}': {blockGeometries.Count} objects");
                                 }
                             }
@@ -389,8 +399,8 @@ namespace WelveVel
                             blockName = blockNamesTree.get_DataList(path)[0].Value;
                         }
 
-                        // Trouver le block correspondant (nom exact ou avec suffixe)
-                        string actualBlockName = blockDefinitions.Keys.FirstOrDefault(k => k.StartsWith(blockName));
+                        // Trouver le block défini pour ce chemin (nom exact ou avec suffixe)
+                        string actualBlockName = uniqueBlockNames.TryGetValue(path, out string uniqueName) ? uniqueName : null;
 
                         if (actualBlockName != null)
                         {

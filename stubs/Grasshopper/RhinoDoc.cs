@@ -45,7 +45,6 @@ namespace Rhino
                     w.Write(layer.Color.ToArgb());
                     w.Write(layer.LinetypeIndex);
                     w.Write(layer.PlotWeight);
-                    w.Write(layer.RenderMaterialIndex);
                     w.Write(layer.IsVisible);
                     w.Write(layer.IsLocked);
                 }
@@ -56,18 +55,17 @@ namespace Rhino
                     w.Write(def.Description ?? "");
                     WritePoints(w, new[] { def.BasePoint });
                     w.Write(def.Geometries.Count);
-                    def.Geometries.ForEach(g => WriteGeometry(w, g));
+                    for (int i = 0; i < def.Geometries.Count; i++)
+                    {
+                        WriteAttributes(w, def.Attributes[i]);
+                        WriteGeometry(w, def.Geometries[i]);
+                    }
                 }
                 var objects = Objects.Where(o => !options.WriteSelectedObjectsOnly || o.IsSelected).ToList();
                 w.Write(objects.Count);
                 foreach (var obj in objects)
                 {
-                    var a = obj.Attributes;
-                    w.Write(a.LayerIndex);
-                    w.Write((int)a.ColorSource);
-                    w.Write((int)a.LinetypeSource);
-                    w.Write((int)a.PlotWeightSource);
-                    w.Write(a.PlotWeight);
+                    WriteAttributes(w, obj.Attributes);
                     w.Write(obj.InstanceDefinitionIndex);
                     var offset = obj.InstanceTransform.Offset;
                     WriteDoubles(w, new[] { offset.X, offset.Y, offset.Z });
@@ -94,22 +92,19 @@ namespace Rhino
                         Color = Color.FromArgb(r.ReadInt32()),
                         LinetypeIndex = Remap(r.ReadInt32(), linetypeBase),
                         PlotWeight = r.ReadDouble(),
-                        RenderMaterialIndex = r.ReadInt32(),
                         IsVisible = r.ReadBoolean(),
                         IsLocked = r.ReadBoolean()
                     });
-                    var defs = Repeat(r, () => new InstanceDefinition(r.ReadString(), r.ReadString(), ReadPoints(r)[0],
-                        Repeat(r, () => ReadGeometry(r))));
+                    var defs = Repeat(r, () =>
+                    {
+                        string name = r.ReadString(), description = r.ReadString();
+                        var basePoint = ReadPoints(r)[0];
+                        var parts = Repeat(r, () => (attributes: ReadAttributes(r, layerBase), geometry: ReadGeometry(r)));
+                        return new InstanceDefinition(name, description, basePoint, parts.Select(p => p.geometry).ToList(), parts.Select(p => p.attributes).ToList());
+                    });
                     var objects = Repeat(r, () =>
                     {
-                        var attributes = new ObjectAttributes
-                        {
-                            LayerIndex = Remap(r.ReadInt32(), layerBase),
-                            ColorSource = (ObjectColorSource)r.ReadInt32(),
-                            LinetypeSource = (ObjectLinetypeSource)r.ReadInt32(),
-                            PlotWeightSource = (ObjectPlotWeightSource)r.ReadInt32()
-                        };
-                        attributes.PlotWeight = r.ReadDouble();
+                        var attributes = ReadAttributes(r, layerBase);
                         int defIndex = Remap(r.ReadInt32(), defBase);
                         var offset = ReadDoubles(r);
                         var transform = Transform.Translation(new Vector3d(offset[0], offset[1], offset[2]));
@@ -135,6 +130,24 @@ namespace Rhino
         public void Dispose() { }
 
         private static int Remap(int index, int offset) => index < 0 ? index : index + offset;
+
+        private static void WriteAttributes(BinaryWriter w, ObjectAttributes a)
+        {
+            w.Write(a.LayerIndex);
+            w.Write((int)a.ColorSource);
+            w.Write((int)a.LinetypeSource);
+            w.Write((int)a.PlotWeightSource);
+            w.Write(a.PlotWeight);
+        }
+
+        private static ObjectAttributes ReadAttributes(BinaryReader r, int layerBase) => new ObjectAttributes
+        {
+            LayerIndex = Remap(r.ReadInt32(), layerBase),
+            ColorSource = (ObjectColorSource)r.ReadInt32(),
+            LinetypeSource = (ObjectLinetypeSource)r.ReadInt32(),
+            PlotWeightSource = (ObjectPlotWeightSource)r.ReadInt32(),
+            PlotWeight = r.ReadDouble()
+        };
 
         private static List<T> Repeat<T>(BinaryReader r, Func<T> read)
         {
@@ -204,7 +217,6 @@ namespace Rhino.DocObjects
         public Color Color { get; set; } = Color.Black;
         public int LinetypeIndex { get; set; } = -1;
         public double PlotWeight { get; set; }
-        public int RenderMaterialIndex { get; set; } = -1;
     }
 
     public class ObjectAttributes
@@ -233,19 +245,25 @@ namespace Rhino.DocObjects
         internal bool IsSelected { get; set; }
     }
 
-    internal class InstanceDefinition
+    public class InstanceDefinition
     {
-        public InstanceDefinition(string name, string description, Point3d basePoint, List<GeometryBase> geometries)
+        internal InstanceDefinition(string name, string description, Point3d basePoint, List<GeometryBase> geometries, List<ObjectAttributes> attributes)
         {
             Name = name;
             Description = description;
             BasePoint = basePoint;
             Geometries = geometries;
+            Attributes = attributes;
         }
-        public string Name { get; }
-        public string Description { get; }
-        public Point3d BasePoint { get; }
-        public List<GeometryBase> Geometries { get; }
+        internal string Name { get; }
+        internal string Description { get; }
+        internal Point3d BasePoint { get; }
+        internal List<GeometryBase> Geometries { get; }
+        internal List<ObjectAttributes> Attributes { get; }
+
+        /// <summary>The definition's parts, each with the attributes it was defined with.</summary>
+        public RhinoObject[] GetObjects() =>
+            Geometries.Zip(Attributes, (g, a) => new RhinoObject(g, a, -1, default(Transform))).ToArray();
     }
 }
 
@@ -327,13 +345,16 @@ namespace Rhino.DocObjects.Tables
     {
         internal List<InstanceDefinition> Items { get; } = new List<InstanceDefinition>();
         internal int Count => Items.Count;
+        public InstanceDefinition this[int index] => Items[index];
 
-        /// <summary>-1 for a name in use or no geometry.</summary>
-        public int Add(string name, string description, Point3d basePoint, IEnumerable<GeometryBase> geometry)
+        /// <summary>-1 for a name in use or no geometry. Parts without attributes go on layer 0.</summary>
+        public int Add(string name, string description, Point3d basePoint, IEnumerable<GeometryBase> geometry, IEnumerable<ObjectAttributes> attributes = null)
         {
             var list = geometry.ToList();
             if (list.Count == 0 || Items.Any(d => d.Name == name)) return -1;
-            Items.Add(new InstanceDefinition(name, description, basePoint, list));
+            var given = attributes?.ToList() ?? new List<ObjectAttributes>();
+            Items.Add(new InstanceDefinition(name, description, basePoint, list,
+                list.Select((g, i) => i < given.Count ? given[i] : new ObjectAttributes()).ToList()));
             return Items.Count - 1;
         }
     }

@@ -26,14 +26,19 @@ namespace WelveVel.Tests
                 ("InstanceReferenceGeometry (5,0,0 6,0,0)", "Doors"),
             }, imported);
             Assert.Contains("Block instance 'Door' added to layer 'Doors' at 5,0,0", export.Out("Summary"));
+
+            // The block's own parts stay on its target layer.
+            var doc = Host.Document(export.Out("DWG").Single());
+            Assert.Equal("Doors", doc.Layers[doc.InstanceDefinitions[0].GetObjects().Single().Attributes.LayerIndex].Name);
         }
 
         [Fact]
         public void ExportReadsLayerSettingsFromTheFirstItemOfEachLayerBranch()
         {
             var export = new CreateDwgWithBlocksComponent();
-            for (int layer = 1; layer <= 6; layer++) export.Feed("G", $"{layer},0,0", layer, 0);
+            for (int layer = 1; layer <= 8; layer++) export.Feed("G", $"{layer},0,0", layer, 0);
             export.Feed("LN", "Red", 2, 0).Feed("LN", "Rgb", 3, 0).Feed("LN", "Named", 4, 0).Feed("LN", "Goo", 5, 0).Feed("LN", "Odd", 6, 0)
+                .Feed("LN", "Grey", 7, 0).Feed("LN", "Rose", 8, 0).Feed("LC", "250", 7, 0).Feed("LC", "240", 8, 0)
                 .Feed("LC", "1", 2, 0).Feed("LC", "300,-5,0", 3, 0).Feed("LC", "Blue", 4, 0).Feed("LC", Color.Green, 5, 0)
                 .Feed("LT", "7", 6, 0).Feed("LT", "3", 5, 0)
                 .Feed("LW", "-1", 2, 0).Feed("LW", "7.5", 3, 0).Feed("LW", "0", 4, 0)
@@ -46,6 +51,8 @@ namespace WelveVel.Tests
             Assert.Contains("Layer 'Named' created: Color Blue, LineType: Continuous, Weight: 0mm", summary);
             Assert.Contains("Layer 'Goo' created: Color Green, LineType: DashDot, Weight: 0.25mm", summary);
             Assert.Contains("Layer 'Odd' created: Color White, LineType: Continuous, Weight: 0.25mm", summary);
+            Assert.Contains("Layer 'Grey' created: Color RGB(51,51,51), LineType: Continuous, Weight: 0.25mm", summary);
+            Assert.Contains("Layer 'Rose' created: Color RGB(255,0,63), LineType: Continuous, Weight: 0.25mm", summary);
         }
 
         [Fact]
@@ -79,6 +86,8 @@ namespace WelveVel.Tests
             foreach (var layer in new[] { "A", "B", "C", "D" }) colours.Feed("G", "0,0,0").Feed("L", layer);
             colours.Feed("C", "1").Feed("C", "2").Solve();
             Assert.Equal(new[] { 1, 2, 1, 2 }, colours.Remarks().Select(r => int.Parse(r.Split(' ').Last())));
+            var layers = Host.Document(colours.Out("DWG").Single()).Layers;
+            Assert.Equal(new[] { Color.Red.ToArgb(), Color.Yellow.ToArgb() }, new[] { layers[0].Color.ToArgb(), layers[1].Color.ToArgb() });
         }
 
         [Fact]
@@ -108,6 +117,23 @@ namespace WelveVel.Tests
             Assert.Contains("Block instance 'Win' added to layer 1 at 2,2,0", export.Out("Summary"));
             Assert.Equal(new[] { ("NurbsCurve (0,0,0 5,0,0)", "Walls"), ("InstanceReferenceGeometry (2,2,0 3,3,0)", "Walls") },
                 Host.Import(export.Out("DWG").Single()));
+        }
+
+        [Fact]
+        public void OldExportPlacesEachBlockOfARepeatedNameAndStylesLayersFromTheirCodes()
+        {
+            var export = new CreateDwgWithBlocksComponent_OBSOLETE()
+                .Feed("G", "0,0,0,1,0,0", 1, 1).Feed("BN", "Win", 1, 1).Feed("G", "0,0,0,0,2,0", 1, 2).Feed("BN", "Win", 1, 2)
+                .Feed("LC", "30", 1, 0).Feed("LT", "1", 1, 0)
+                .Solve();
+            Assert.Contains("Block instance 'Win_1' added to layer 1 at 0,0,0", export.Out("Summary"));
+            Assert.Equal(new[] { "InstanceReferenceGeometry (0,0,0 1,0,0)", "InstanceReferenceGeometry (0,0,0 0,2,0)" },
+                Host.Import(export.Out("DWG").Single()).Select(g => g.geometry));
+
+            var doc = Host.Document(export.Out("DWG").Single());
+            Assert.Equal(Color.FromArgb(255, 127, 0).ToArgb(), doc.Layers[0].Color.ToArgb());
+            Assert.Equal(doc.Linetypes.Find("Dashed", true), doc.Layers[0].LinetypeIndex);
+            Assert.True(doc.Layers[0].LinetypeIndex >= 0);
         }
 
         [Fact]

@@ -1,8 +1,12 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
+using Rhino;
+using Xunit;
 
 namespace WelveVel.Tests
 {
@@ -41,6 +45,17 @@ namespace WelveVel.Tests
         {
             var import = new ImportDwgComponent().Feed("DWG", drawing).Solve();
             return import.Out("G").Zip(import.Out("L"), (g, l) => (g, l)).ToList();
+        }
+
+        /// <summary>Opens an exported drawing in a headless document, to read its tables.</summary>
+        public static RhinoDoc Document(string drawing)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, Convert.FromBase64String(drawing));
+            var doc = RhinoDoc.CreateHeadless(null);
+            Assert.True(doc.Import(path));
+            File.Delete(path);
+            return doc;
         }
     }
 }
