@@ -739,7 +739,7 @@ namespace WelveVel
                 CreateLineTypes(doc);
 
                 int totalObjectsAdded = 0;
-                int totalBlocksCreated = 0;
+                int totalBlockInstancesAdded = 0;
                 int totalLayersCreated = 0;
                 
                 var blockDefinitions = new Dictionary<string, int>(); // block name -> doc index
@@ -953,7 +953,7 @@ namespace WelveVel
                             // Add block instance with ByLayer attributes
                             if (doc.Objects.AddInstanceObject(blockDocIndex, blockTransform, attributes) != Guid.Empty)
                             {
-                                totalBlocksCreated++;
+                                totalBlockInstancesAdded++;
                                 summary.Add($"Block instance '{blockName}' added to layer '{layerName}' at {insertPoint}");
                             }
                             else
@@ -997,7 +997,7 @@ namespace WelveVel
                     "=== DWG EXPORT SUMMARY ===",
                     $"Total Layers: {totalLayersCreated}",
                     $"Total Simple Objects: {totalObjectsAdded}",
-                    $"Total Block Instances: {totalBlocksCreated}",
+                    $"Total Block Instances: {totalBlockInstancesAdded}",
                     $"Total Block Definitions: {blockDefinitions.Count}",
                     $"File Size: {dwgBytes.Length / 1024.0:F2} KB",
                     "=== LAYER DETAILS ==="
@@ -1011,7 +1011,7 @@ namespace WelveVel
                 DA.SetDataList(1, finalSummary);
 
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, 
-                    $"Export successful: {totalLayersCreated} layers, {totalObjectsAdded} objects, {totalBlocksCreated} block instances");
+                    $"Export successful: {totalLayersCreated} layers, {totalObjectsAdded} objects, {totalBlockInstancesAdded} block instances");
             }
             catch (Exception ex)
             {
