@@ -218,7 +218,7 @@ namespace WelveVel
                 int totalBlockInstancesAdded = 0;
                 var blockDefinitions = new Dictionary<string, int>(); // blockName -> docBlockIndex
                 var uniqueBlockNames = new Dictionary<GH_Path, string>(); // block path -> uniqueBlockName
-                var layerIndices = new Dictionary<int, int>(); // geowithBlockslayerIndex -> docLayerIndex
+                var layerIndices = new Dictionary<int, int>(); // tree layer index -> docLayerIndex
                 var usedLayers = new HashSet<int>();
                 var blocksByLayer = new Dictionary<int, List<int>>(); // layer -> [block_indices]
 
