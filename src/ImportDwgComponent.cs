@@ -98,8 +98,7 @@ public class ImportDwgComponent : GH_Component
                         {
                             // Curves are turned into NURBS so that every curve type leaves the
                             // component in one form.
-                            var nurbsCurve = curve.ToNurbsCurve();
-                            geometries.Add(nurbsCurve);
+                            geometries.Add(curve.ToNurbsCurve());
                         }
                         else
                         {

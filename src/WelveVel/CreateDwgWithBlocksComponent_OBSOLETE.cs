@@ -446,9 +446,7 @@ namespace WelveVel
                     WriteSelectedObjectsOnly = false
                 };
 
-                bool success = doc.WriteFile(tempPath, writeOptions);
-
-                if (!success)
+                if (!doc.WriteFile(tempPath, writeOptions))
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Failed to export DWG file");
                     // Returning here leaves both outputs unset. The finally block still disposes
