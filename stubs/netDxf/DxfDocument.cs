@@ -28,7 +28,7 @@ namespace netDxf
             Pair(0, "SECTION");
             Pair(2, "HEADER");
             Pair(9, "$ACADVER");
-            Pair(1, DxfVersion.AutoCad12.Code());
+            Pair(1, "AC1009"); // AutoCAD R12
             Pair(0, "ENDSEC");
             Pair(0, "SECTION");
             Pair(2, "ENTITIES");
@@ -63,11 +63,7 @@ namespace netDxf.Entities
 
 namespace netDxf.Header
 {
-    public enum DxfVersion { AutoCad12 }
-
-    internal static class DxfVersionCodes
-    {
-        /// <summary>The drawing's $ACADVER value.</summary>
-        internal static string Code(this DxfVersion version) => version == DxfVersion.AutoCad12 ? "AC1009" : version.ToString();
-    }
+    /// <summary>Empty: the plug-in imports netDxf.Header and uses nothing in it; this class is here
+    /// only so that the import resolves.</summary>
+    public class HeaderNamespaceAnchor { }
 }
